@@ -51,7 +51,7 @@ public static class ExampleHost
         }
         CampaignGameStarter starter = new();
         new SubModule().StartGame(Game.Current, starter);
-        // The game's own back-street menu; its options lead to parts of the game not here.
+        // The game's own back-street menu.
         starter.AddGameMenu("town_backstreet", "You are in the back streets of the town.", null, GameOverlays.MenuOverlayType.SettlementWithBoth);
         foreach (string option in new[] { "Look around", "Wait here" })
             starter.AddGameMenuOption("town_backstreet", option, option, args => true, null, false, -1, false);

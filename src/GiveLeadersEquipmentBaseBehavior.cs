@@ -147,8 +147,9 @@ namespace GiveEquipmentToCompanionPartyLeaders
                 // pushed, so the manager treats this screen as its current inventory.
                 Traverse.Create(Campaign.Current.InventoryManager).Field("_inventoryLogic").SetValue(inventoryLogic);
             }
-            catch (Exception)
+            catch (Exception exception)
             {
+                InformationManager.DisplayMessage(new InformationMessage(exception.Message));
             }
         }
 

@@ -67,8 +67,10 @@ namespace TaleWorlds.Library
     public record InquiryElement(object Identifier, string Title, ImageIdentifier ImageIdentifier);
     public record MultiSelectionInquiryData(string TitleText, string DescriptionText, List<InquiryElement> InquiryElements, bool IsExitShown, int MaxSelectableOptionCount, string AffirmativeText, string NegativeText, Action<List<InquiryElement>> AffirmativeAction, Action<List<InquiryElement>> NegativeAction, string SoundEventPath);
 
+    public record InformationMessage(string Information);
     public static class InformationManager
     {
+        public static void DisplayMessage(InformationMessage message) => Console.WriteLine(message.Information);
         public static MultiSelectionInquiryData CurrentInquiry;
         public static void ShowMultiSelectionInquiry(MultiSelectionInquiryData data, bool pauseGameActiveState) => CurrentInquiry = data;
         public static void HideInquiry() => CurrentInquiry = null;
@@ -80,7 +82,6 @@ namespace TaleWorlds.MountAndBlade
     public abstract class MBSubModuleBase
     {
         protected virtual void OnGameStart(Game game, IGameStarter gameStarterObject) { }
-        // The host calls this when a game starts.
         public void StartGame(Game game, IGameStarter gameStarterObject) => OnGameStart(game, gameStarterObject);
     }
 }
@@ -113,7 +114,7 @@ namespace TaleWorlds.CampaignSystem.GameMenus
     public record GameMenuOption(TextObject Text, GameMenuOption.OnConditionDelegate OnCondition, GameMenuOption.OnConsequenceDelegate OnConsequence)
     {
         public enum LeaveType { Submenu, Leave }
-        public readonly MenuCallbackArgs Args = new(); // What its condition fills in.
+        public readonly MenuCallbackArgs Args = new();
         public delegate bool OnConditionDelegate(MenuCallbackArgs args);
         public delegate void OnConsequenceDelegate(MenuCallbackArgs args);
     }

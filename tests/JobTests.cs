@@ -12,8 +12,7 @@ public class JobTests
 {
     private class OtherGame : GameType { }
 
-    // Starts the host with each kind of hero the choice leaves out and two leaders, types the lines and
-    // returns what the host shows.
+    // Starts the host with every kind of hero, types the lines and returns what the host shows.
     private static string Screen(params string[] lines)
     {
         ExampleHost.Start(new[] { "Zed gear:Axe civil:Robe item:Salt", "Main main item:Bread", "Kid child", "Ghost dead", "Loner noparty", "Guard inmain", "Follower member", "Abe" });
