@@ -29,7 +29,7 @@ namespace GiveEquipmentToCompanionPartyLeaders
         {
             // The listener is non-serialized, so the menus are registered again every time a
             // session launches.
-            CampaignEvents.OnSessionLaunchedEvent.AddNonSerializedListener((object)this, new Action<CampaignGameStarter>(this.AddEquipCompanionsMenuItems));
+            CampaignEvents.OnSessionLaunchedEvent.AddNonSerializedListener(this, this.AddEquipCompanionsMenuItems);
         }
 
         private void AddEquipCompanionsMenuItems(CampaignGameStarter campaignGameStarter)
@@ -38,7 +38,7 @@ namespace GiveEquipmentToCompanionPartyLeaders
             campaignGameStarter.AddGameMenuOption("town_backstreet", "equip_companion_start", "{=equip_companion_start}Remote Companion Outfitters", (GameMenuOption.OnConditionDelegate) (args =>
             {
                 args.optionLeaveType = GameMenuOption.LeaveType.Submenu;
-                args.Tooltip = new TextObject("Give equipment to companion party leaders!", (Dictionary<string, object>) null);
+                args.Tooltip = new TextObject("Give equipment to companion party leaders!", null);
                 args.IsEnabled = true; ;
                 return true;
             }), (GameMenuOption.OnConsequenceDelegate) (args => GameMenu.SwitchToMenu("equip_companion_menu")), false, 1, false);
@@ -77,7 +77,7 @@ namespace GiveEquipmentToCompanionPartyLeaders
                 {
                     continue;
                 }
-                if (hero.PartyBelongedTo == (MobileParty)null)
+                if (hero.PartyBelongedTo == null)
                 {
                     continue;
                 }
@@ -92,10 +92,10 @@ namespace GiveEquipmentToCompanionPartyLeaders
                 list_of_heroes.Add(hero);
             }
             // The list is sorted by display name so the order stays the same between openings.
-            List<Hero> list_of_heroes_ordered = list_of_heroes.OrderBy<Hero, string>((Func<Hero, string>)(o => o.Name.ToString())).ToList<Hero>();
+            List<Hero> list_of_heroes_ordered = list_of_heroes.OrderBy(o => o.Name.ToString()).ToList();
             List<InquiryElement> inquiryElementList = new List<InquiryElement>();
             foreach (Hero hero in list_of_heroes_ordered)
-                inquiryElementList.Add(new InquiryElement((object)hero.CharacterObject.HeroObject, hero.Name.ToString(), new ImageIdentifier(CharacterCode.CreateFrom((BasicCharacterObject)hero.CharacterObject))));
+                inquiryElementList.Add(new InquiryElement(hero.CharacterObject.HeroObject, hero.Name.ToString(), new ImageIdentifier(CharacterCode.CreateFrom(hero.CharacterObject))));
             // The player may select at most one hero.
             InformationManager.ShowMultiSelectionInquiry(new MultiSelectionInquiryData("Party Leaders In Your Clan", "Select a party leader to equip:", (List<InquiryElement>)inquiryElementList, true, 1, "Continue", (string)null, (Action<List<InquiryElement>>)(selectedHeroElements =>
             {
@@ -139,7 +139,7 @@ namespace GiveEquipmentToCompanionPartyLeaders
                 // the other. The selected hero is the character shown.
                 inventoryLogic.Initialize(partyBase.ItemRoster, playerParty.ItemRoster, playerParty.MemberRoster, false, true, tradehero.CharacterObject, InventoryManager.InventoryCategoryType.None, current_market_data, true, partyBase.Name);
                 // The hook restores both equipment sets whenever the inventory screen resets.
-                inventoryLogic.AfterReset += new InventoryLogic.AfterResetDelegate(this.ResetHeroEquipment);
+                inventoryLogic.AfterReset += this.ResetHeroEquipment;
                 InventoryState state = Game.Current.GameStateManager.CreateState<InventoryState>();
                 state.InitializeLogic(inventoryLogic);
                 Game.Current.GameStateManager.PushState(state, 0);
@@ -158,9 +158,9 @@ namespace GiveEquipmentToCompanionPartyLeaders
         /// </summary>
         private void ResetHeroEquipment(InventoryLogic inventoryLogic)
         {
-            if (this.battle_equipment_clone != (Equipment)null)
+            if (this.battle_equipment_clone != null)
                 reset_trade_hero.BattleEquipment.FillFrom(battle_equipment_clone, true);
-            if (this.civilian_equipment_clone != (Equipment)null)
+            if (this.civilian_equipment_clone != null)
                 reset_trade_hero.CivilianEquipment.FillFrom(civilian_equipment_clone, true);
         }
 

@@ -14,7 +14,7 @@ namespace GiveEquipmentToCompanionPartyLeaders
                 return;
             // Campaign games supply a CampaignGameStarter, which is what makes this cast valid.
             CampaignGameStarter campaignGameStarter = (CampaignGameStarter)gameStarterObject;
-            campaignGameStarter.AddBehavior((CampaignBehaviorBase)new GiveLeadersEquipmentBaseBehavior());
+            campaignGameStarter.AddBehavior(new GiveLeadersEquipmentBaseBehavior());
         }
     }
 }
