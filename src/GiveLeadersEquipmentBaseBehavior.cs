@@ -102,9 +102,7 @@ namespace GiveEquipmentToCompanionPartyLeaders
                 if (selectedHeroElements != null)
                 {
                     // An empty selection closes without opening any screen.
-                    bool? nullable = selectedHeroElements != null ? new bool?(!selectedHeroElements.Any<InquiryElement>()) : new bool?();
-                    bool flag = true;
-                    if (nullable.GetValueOrDefault() == flag & nullable.HasValue)
+                    if (!selectedHeroElements.Any())
                         return;
                 }
                 InformationManager.HideInquiry();
