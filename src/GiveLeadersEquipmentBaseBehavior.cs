@@ -39,7 +39,7 @@ namespace GiveEquipmentToCompanionPartyLeaders
             {
                 args.optionLeaveType = GameMenuOption.LeaveType.Submenu;
                 args.Tooltip = new TextObject("Give equipment to companion party leaders!", null);
-                args.IsEnabled = true; ;
+                args.IsEnabled = true;
                 return true;
             }), (GameMenuOption.OnConsequenceDelegate) (args => GameMenu.SwitchToMenu("equip_companion_menu")), false, 1, false);
             campaignGameStarter.AddGameMenu("equip_companion_menu", "{=equip_companion_menu}You enter the outfitters and see many men stuffing weapons and armor into parcels.", (OnInitDelegate) (args => this.TakeMenuAction()), GameOverlays.MenuOverlayType.SettlementWithBoth);
@@ -121,7 +121,7 @@ namespace GiveEquipmentToCompanionPartyLeaders
                 PartyBase playerParty = Hero.MainHero.PartyBelongedTo.Party;
                 PartyBase partyBase = tradehero.PartyBelongedTo.Party;
                 // Without both parties there are no rosters to trade between, so nothing opens.
-                if (partyBase == null || playerParty == null) { return; };
+                if (partyBase == null || playerParty == null) { return; }
                 // clone current equipment to re-equip selected hero after inventory logic reset. This is here because saving equipment sets
                 // may not be honored in the inventory.
                 this.reset_trade_hero = tradehero;
@@ -132,7 +132,7 @@ namespace GiveEquipmentToCompanionPartyLeaders
                 // The current market data comes from a private InventoryManager method, reached
                 // through Harmony's reflection helper.
                 IMarketData current_market_data = Traverse.Create<InventoryManager>().Method("GetCurrentMarketData", Array.Empty<object>()).GetValue<IMarketData>();
-                InventoryLogic inventoryLogic = new InventoryLogic((Campaign.Current), partyBase);
+                InventoryLogic inventoryLogic = new InventoryLogic(Campaign.Current, partyBase);
                 // The companion's party items go on one side and the player's items and members on
                 // the other. The selected hero is the character shown.
                 inventoryLogic.Initialize(partyBase.ItemRoster, playerParty.ItemRoster, playerParty.MemberRoster, false, true, tradehero.CharacterObject, InventoryManager.InventoryCategoryType.None, current_market_data, true, partyBase.Name);
