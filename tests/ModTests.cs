@@ -8,7 +8,7 @@ using Xunit;
 // The stand-in's state is shared, so no two tests run at once.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
-public class JobTests
+public class ModTests
 {
     private class OtherGame : GameType { }
 
